@@ -256,7 +256,7 @@ public sealed class BraintreePaymentGateway : PaymentGatewayBase, IPaymentReturn
             // would read them again, outside the catch above.
             await new BraintreeApiClient(_http, options, _logger, _clock).PingAsync(ct);
         }
-        catch (BraintreeApiException refused) when (refused.Kind is BraintreeFailureKind.KeysRejected or BraintreeFailureKind.MerchantAccountRejected)
+        catch (BraintreeApiException refused) when (refused.Kind is BraintreeFailureKind.Unauthenticated or BraintreeFailureKind.Forbidden)
         {
             return new PluginStatusReport(PluginHealth.Unhealthy,
                 $"Braintree rejected the keys for the {options.Mode} environment.");

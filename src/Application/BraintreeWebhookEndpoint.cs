@@ -77,9 +77,9 @@ internal sealed class BraintreeWebhookEndpoint(BraintreeWebhookSignature signatu
     /// <returns>The receipt, or the answer a bad request is given.</returns>
     public async Task<PluginReply> HandleAsync(PluginCall call, CancellationToken ct)
     {
-        // Anything outside this one area, method and route gets a 404 before its body is looked
-        // at.
-        if (call.Area != PluginArea.Cron
+        // Braintree posts to the public callback route, beside the checkout page. Anything outside
+        // that area, method and route gets a 404 before its body is looked at.
+        if (call.Area != PluginArea.Public
         || call.Method != PluginRouteMethod.Post
         || call.Route != Route)
             return PluginReply.Problem(NotFoundStatus, NotFoundCode);
