@@ -22,6 +22,7 @@ public sealed class DomainRulesTests
         Assert.Equal(64 + 1 + 22, BraintreeOrderReferences.Create(new string('A', 80), Suffix).Length);
         Assert.Throws<ArgumentException>(() => BraintreeOrderReferences.Create("INV-42", "short"));
         Assert.Throws<ArgumentException>(() => BraintreeOrderReferences.Create(" ", Suffix));
+        Assert.False(BraintreeOrderReferences.IsValid(new string('A', 65) + "." + Suffix22));
     }
 
     [Theory]
@@ -33,7 +34,6 @@ public sealed class DomainRulesTests
     public void OrderReferenceIsTheShapeCreateMakes(string? orderPart, string? suffix, bool valid)
     {
         Assert.Equal(valid, BraintreeOrderReferences.IsValid(orderPart + suffix));
-        Assert.False(BraintreeOrderReferences.IsValid(new string('A', 65) + "." + Suffix22));
     }
 
     [Fact]
@@ -115,15 +115,14 @@ public sealed class DomainRulesTests
         Assert.Equal(wellFormed, BraintreeDescriptors.IsWellFormedName(name));
     }
 
-    [Theory]
-    [InlineData("sandbox_public_key", true)]
-    [InlineData("", false)]
-    [InlineData("public:key", false)]
-    [InlineData("public key", false)]
-    [InlineData("cl\u00e9", false)]
-    public void ApiKeyIsPrintableAsciiWithoutAColon(string key, bool wellFormed)
+    [Fact]
+    public void ApiKeyIsPrintableAsciiWithoutAColonUpToItsLimit()
     {
-        Assert.Equal(wellFormed, BraintreeApiKeys.IsWellFormed(key));
+        Assert.True(BraintreeApiKeys.IsWellFormed("sandbox_public_key"));
+        Assert.False(BraintreeApiKeys.IsWellFormed(""));
+        Assert.False(BraintreeApiKeys.IsWellFormed("public:key"));
+        Assert.False(BraintreeApiKeys.IsWellFormed("public key"));
+        Assert.False(BraintreeApiKeys.IsWellFormed("cl\u00e9"));
         Assert.False(BraintreeApiKeys.IsWellFormed(new string('k', 129)));
     }
 
