@@ -216,14 +216,15 @@ public sealed class BraintreePaymentGateway : PaymentGatewayBase, IPaymentReturn
         }
         try
         {
+            // A transaction means the payment is already resolved, even when a charge whose answer
+            // was lost left its pending order behind.
+            var transaction = await CreateClient().FindTransactionAsync(gatewayOrderId, ct);
             // A reference with a pending order and no transaction is the buyer walking away from the form.
-            if (await _orders.FindAsync(gatewayOrderId, ct) is not null)
+            if (transaction is null && await _orders.FindAsync(gatewayOrderId, ct) is not null)
             {
                 await _orders.RemoveAsync(gatewayOrderId, ct);
                 return new PaymentCancelResult(PaymentCancelOutcome.Cancelled, null);
             }
-            // A transaction means the payment is already resolved.
-            var transaction = await CreateClient().FindTransactionAsync(gatewayOrderId, ct);
             // Nothing is pending and nothing was charged, so there is no open order to cancel.
             return transaction is null
                 ? new PaymentCancelResult(PaymentCancelOutcome.NoOpen, null)

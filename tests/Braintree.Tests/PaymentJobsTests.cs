@@ -93,6 +93,20 @@ public sealed class PaymentJobsTests
     }
 
     [Fact]
+    public async Task CancelAfterAChargeWhoseAnswerWasLostNamesItsTransaction()
+    {
+        var panel = new TestPanel(lostAnswer: "ChargePaymentMethod");
+        var reference = await panel.OrderAsync();
+        var lost = await Assert.ThrowsAsync<BraintreeApiException>(() => panel.PayAsync(reference));
+
+        var cancel = await panel.Gateway.CancelPaymentAsync(reference, None);
+
+        Assert.Equal(BraintreeFailureKind.ConnectionFailed, lost.Kind);
+        Assert.Equal(PaymentCancelOutcome.AlreadyResolved, cancel.Outcome);
+        Assert.NotNull(cancel.TransactionId);
+    }
+
+    [Fact]
     public async Task DeclinedChargeFails()
     {
         var panel = new TestPanel();

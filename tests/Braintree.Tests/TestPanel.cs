@@ -16,7 +16,7 @@ internal sealed class TestPanel
     public const string PublicKey = "sandbox_public_key";
     public const string PrivateKey = "sandbox_private_key";
 
-    public TestPanel(string accountCurrency = "USD", string? privateKey = PrivateKey)
+    public TestPanel(string accountCurrency = "USD", string? privateKey = PrivateKey, string? lostAnswer = null)
     {
         Braintree = new BraintreeGraphQlStandIn(PublicKey, PrivateKey, accountCurrency);
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
@@ -27,7 +27,7 @@ internal sealed class TestPanel
             ["braintree:private_key"] = privateKey,
         }).Build();
         Gateway = new BraintreePaymentGateway(configuration, NullLogger<BraintreePaymentGateway>.Instance,
-            new PanelHttpClientFactory(Braintree), new InMemoryPluginStore(TimeProvider.System));
+            new PanelHttpClientFactory(lostAnswer is null ? Braintree : new LostAnswer(Braintree, lostAnswer)), new InMemoryPluginStore(TimeProvider.System));
         Host = new PanelPaymentApi(Gateway);
     }
 
@@ -48,4 +48,16 @@ internal sealed class TestPanel
         }, CancellationToken.None);
 
     public int Count(string operation) => Braintree.Operations.Count(name => name == operation);
+}
+
+/// <summary>Passes every request on to Braintree, and loses the answer to the operation named.</summary>
+internal sealed class LostAnswer(BraintreeGraphQlStandIn braintree, string operation) : DelegatingHandler(braintree)
+{
+    protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
+    {
+        var answer = await base.SendAsync(request, ct);
+        return (await request.Content!.ReadAsStringAsync(ct)).Contains($"\"operationName\":\"{operation}\"")
+            ? throw new HttpRequestException("The answer was lost.")
+            : answer;
+    }
 }
