@@ -51,9 +51,9 @@ public sealed class CheckoutAndWebhookTests
     {
         var reference = await _panel.OrderAsync();
         var paid = await _panel.PayAsync(reference);
-        var (signature, payload) = _panel.Braintree.Notify("transaction_settled", paid.TransactionId!);
+        var notification = _panel.Braintree.Notify("transaction_settled", paid.TransactionId!);
 
-        var reply = await WebhookAsync(Form, $"bt_signature={Uri.EscapeDataString(signature)}&bt_payload={Uri.EscapeDataString(payload)}");
+        var reply = await WebhookAsync(Form, FormOf(notification));
 
         Assert.Equal((200, "OK"), (reply.Status, Encoding.UTF8.GetString(reply.Body)));
         Assert.Equal(paid, _panel.Host.Reads[reference]);
@@ -86,8 +86,11 @@ public sealed class CheckoutAndWebhookTests
     private string Signed(string document)
     {
         var payload = Convert.ToBase64String(Encoding.UTF8.GetBytes(document));
-        return $"bt_signature={Uri.EscapeDataString(_panel.Braintree.Sign(payload))}&bt_payload={Uri.EscapeDataString(payload)}";
+        return FormOf((_panel.Braintree.Sign(payload), payload));
     }
+
+    private static string FormOf((string Signature, string Payload) signed) =>
+        $"bt_signature={Uri.EscapeDataString(signed.Signature)}&bt_payload={Uri.EscapeDataString(signed.Payload)}";
 
     private Task<PluginReply> CheckoutAsync(string reference, string language) =>
         _panel.Gateway.HandleAsync(new PluginCall(PluginArea.Public, PluginRouteMethod.Get, "/checkout",
