@@ -40,13 +40,13 @@ internal sealed class BraintreeCheckoutEndpoint
         // never shows which check failed.
         if (call.Area != PluginArea.Public
             || call.Method != PluginRouteMethod.Get
-            || call.Route != "/checkout")
+            || call.Route != BraintreeRoutes.CheckoutRoute)
         {
             return PluginReply.Problem(NotFoundStatus, OrderNotFoundCode);
         }
 
         // Only the first "order" value counts. With no such parameter, null goes to IsValid.
-        var reference = call.Query.TryGetValue("order", out var values)
+        var reference = call.Query.TryGetValue(BraintreeRoutes.OrderParameter, out var values)
             ? values.FirstOrDefault() : null;
         if (!BraintreeOrderReferences.IsValid(reference))
         {

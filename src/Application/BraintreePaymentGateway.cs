@@ -110,7 +110,7 @@ public sealed class BraintreePaymentGateway : PaymentGatewayBase, IPaymentReturn
 
         // Before anything else: a return with no card token on it says the order stayed open.
         // This is what a return after cancelling looks like, and it costs nothing to answer.
-        if (!returnParameters.TryGetValue("payment_method_nonce", out var nonce)
+        if (!returnParameters.TryGetValue(BraintreeNonces.ParameterName, out var nonce)
             || !BraintreeNonces.IsWellFormed(nonce))
         {
             // The pending order is left in place, so the buyer can still come back with a token.
@@ -128,7 +128,7 @@ public sealed class BraintreePaymentGateway : PaymentGatewayBase, IPaymentReturn
         }
         // The device token is optional: without it Braintree discounts its fraud assessment,
         // and the charge still works.
-        var deviceData = returnParameters.TryGetValue("device_data", out var device)
+        var deviceData = returnParameters.TryGetValue(BraintreeDeviceData.ParameterName, out var device)
             && BraintreeDeviceData.IsWellFormed(device) ? device : null;
         // The currency comes back from the reservation, not from the settings: a kept order is
         // charged in the currency it was kept in, whatever the settings say now.
@@ -187,7 +187,7 @@ public sealed class BraintreePaymentGateway : PaymentGatewayBase, IPaymentReturn
         ArgumentNullException.ThrowIfNull(call);
 
         // The route is compared exactly. Every other route goes to the checkout endpoint.
-        if (call.Route == "/webhook")
+        if (call.Route == BraintreeRoutes.WebhookRoute)
         {
             // The outcome webhook has its own endpoint, checked with the account's keys.
             var options = ReadOptions();
@@ -198,7 +198,7 @@ public sealed class BraintreePaymentGateway : PaymentGatewayBase, IPaymentReturn
         }
 
         // The wallet buttons offered on the checkout page follow the settings.
-        var checkout = new BraintreeCheckoutEndpoint(CreateClient(), _orders, new Infrastructure.BraintreeCheckoutPage(), ReadFeatures());
+        var checkout = new BraintreeCheckoutEndpoint(CreateClient(), _orders, new BraintreeCheckoutPage(), ReadFeatures());
         return await checkout.HandleAsync(call, ct);
     }
 
@@ -275,7 +275,7 @@ public sealed class BraintreePaymentGateway : PaymentGatewayBase, IPaymentReturn
     /// The raw status "notCharged" tells this answer apart from "nonceRefused".
     /// </summary>
     private static GatewayPaymentStatus NotCharged()
-        => new(GatewayPaymentState.NotCharged, null, "notCharged", null);
+        => new(GatewayPaymentState.NotCharged, null, BraintreeWire.NotChargedWord, null);
 
     private static void RequirePositiveAmount(long amountMinor, string paramName)
     {
@@ -314,7 +314,7 @@ public sealed class BraintreePaymentGateway : PaymentGatewayBase, IPaymentReturn
             // transaction is looked for before answering not charged.
             var existing = await api.FindTransactionAsync(reference, ct);
             return existing is null
-                ? new GatewayPaymentStatus(GatewayPaymentState.NotCharged, null, "nonceRefused", null)
+                ? new GatewayPaymentStatus(GatewayPaymentState.NotCharged, null, BraintreeWire.NonceRefusedWord, null)
                 : BraintreeTransactionStatusMapper.Map(existing, reference, _logger);
         }
     }
@@ -451,19 +451,19 @@ public sealed class BraintreePaymentGateway : PaymentGatewayBase, IPaymentReturn
 
     private BraintreeClientOptions ReadOptions()
         => new(
-            BraintreeModes.Read(GetConfig("mode")),
-            RequiredSetting("public_key"),
-            RequiredSetting("private_key"),
-            OptionalSetting("merchant_account_id"),
-            OptionalSetting("descriptor_name"));
+            BraintreeModes.Read(GetConfig(BraintreeConfigKeys.Mode)),
+            RequiredSetting(BraintreeConfigKeys.PublicKey),
+            RequiredSetting(BraintreeConfigKeys.PrivateKey),
+            OptionalSetting(BraintreeConfigKeys.MerchantAccountId),
+            OptionalSetting(BraintreeConfigKeys.DescriptorName));
 
     private BraintreeCheckoutFeatures ReadFeatures()
         => new(
-            IsOn("three_d_secure"),
-            IsOn("paypal"),
-            IsOn("google_pay"),
-            OptionalSetting("google_pay_merchant_id"),
-            IsOn("device_data"));
+            IsOn(BraintreeConfigKeys.ThreeDSecure),
+            IsOn(BraintreeConfigKeys.PayPal),
+            IsOn(BraintreeConfigKeys.GooglePay),
+            OptionalSetting(BraintreeConfigKeys.GooglePayMerchantId),
+            IsOn(BraintreeConfigKeys.DeviceData));
 
     /// <summary>
     /// Only text that parses as a boolean true turns a feature on. A missing or unparsable value
@@ -491,7 +491,7 @@ public sealed class BraintreePaymentGateway : PaymentGatewayBase, IPaymentReturn
 
     private BraintreeCurrency ConfiguredCurrency()
     {
-        var alpha = GetConfig("currency");
+        var alpha = GetConfig(BraintreeConfigKeys.Currency);
         // A blank setting falls back to USD, while an unknown code is refused.
         return BraintreeCurrencies.FromAlpha(string.IsNullOrWhiteSpace(alpha) ? DefaultCurrency : alpha)
             ?? throw new BraintreeRefusalException(

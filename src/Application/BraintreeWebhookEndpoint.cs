@@ -35,7 +35,7 @@ internal sealed class BraintreeWebhookEndpoint(BraintreeWebhookSignature signatu
     private const int UnsupportedMediaTypeStatus = 415;
 
     /// <summary>The route this plugin answers on, as it is declared.</summary>
-    private const string Route = "/webhook";
+    private const string Route = BraintreeRoutes.WebhookRoute;
 
     /// <summary>The message code of a notification aimed at a route this plugin does not have.</summary>
     private const string NotFoundCode = "not_found";

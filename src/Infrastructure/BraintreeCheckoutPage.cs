@@ -2,6 +2,7 @@ using System.Net;
 using System.Text;
 using Renrelia.Hostpanel.Plugins.Braintree.Application;
 using Renrelia.Hostpanel.Plugins.Braintree.Application.Interfaces;
+using Renrelia.Hostpanel.Plugins.Braintree.Domain;
 
 namespace Renrelia.Hostpanel.Plugins.Braintree.Infrastructure;
 
@@ -55,8 +56,8 @@ internal sealed class BraintreeCheckoutPage : IBraintreeCheckoutPage
             .Append("<main id=\"checkout\" data-token=\"").Append(Encode(view.ClientToken))
             .Append("\" data-options=\"").Append(Encode(view.DropInOptions))
             .Append("\" data-return=\"").Append(Encode(view.ReturnUrl))
-            .Append("\" data-parameter=\"").Append(Encode("payment_method_nonce"))
-            .Append("\" data-device-parameter=\"").Append(Encode("device_data"))
+            .Append("\" data-parameter=\"").Append(Encode(BraintreeNonces.ParameterName))
+            .Append("\" data-device-parameter=\"").Append(Encode(BraintreeDeviceData.ParameterName))
             .Append("\">")
             .Append("<h1>").Append(Encode(text.Title)).Append("</h1><div id=\"dropin\"></div>")
             .Append("<button id=\"pay\" type=\"button\" disabled>").Append(Encode(text.Pay)).Append("</button>")
@@ -65,11 +66,11 @@ internal sealed class BraintreeCheckoutPage : IBraintreeCheckoutPage
         // The Google Pay script is added only on request and is placed before the drop-in script.
         if (view.LoadGooglePay)
         {
-            html.Append("<script src=\"").Append("https://pay.google.com/gp/p/js/pay.js").Append("\"></script>");
+            html.Append("<script src=\"").Append(BraintreeDropIn.GooglePayScriptUrl).Append("\"></script>");
         }
 
         return Encoding.UTF8.GetBytes(html
-            .Append("<script src=\"").Append("https://js.braintreegateway.com/web/dropin/1.43.0/js/dropin.min.js").Append("\"></script>")
+            .Append("<script src=\"").Append(BraintreeDropIn.ScriptUrl).Append("\"></script>")
             .Append("<script>").Append(Script).Append("</script></body></html>")
             .ToString());
     }

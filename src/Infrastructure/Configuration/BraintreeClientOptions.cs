@@ -29,8 +29,8 @@ internal sealed class BraintreeClientOptions
     {
         // Both keys are checked before any property is set, so a refusal never leaves a partly
         // built options object behind.
-        Require(publicKey, "public_key");
-        Require(privateKey, "private_key");
+        Require(publicKey, BraintreeConfigKeys.PublicKey);
+        Require(privateKey, BraintreeConfigKeys.PrivateKey);
 
         // The merchant account and the descriptor are optional, but when present they are the
         // same kind of operator-supplied input: a misconfiguration stops the run at once, never
@@ -40,7 +40,7 @@ internal sealed class BraintreeClientOptions
         {
             // The account id goes through the same rule as the keys: non-empty, at most 128
             // printable ASCII characters, with no space and no colon.
-            Require(merchantAccountId, "merchant_account_id");
+            Require(merchantAccountId, BraintreeConfigKeys.MerchantAccountId);
         }
 
         if (descriptorName is not null && !BraintreeDescriptors.IsWellFormedName(descriptorName))
