@@ -391,12 +391,12 @@ public sealed class BraintreePaymentGateway : PaymentGatewayBase, IPaymentReturn
         {
             // One unreadable earlier refund stops the whole refund, because the balance could not
             // be summed exactly without it.
-            if (refund.AmountMinor is not { } refundedToday)
+            if (refund.AmountMinor is not { } refundedAmount)
             {
                 throw new BraintreeRefusalException(BraintreeFailureKind.AmountUnreadable,
                     "Braintree: the amount of an earlier refund cannot be read exactly.");
             }
-            refundedBefore += refundedToday;
+            refundedBefore += refundedAmount;
         }
         // The refunded balance is the larger of the two counts, so a refund the host recorded but
         // Braintree does not show yet still counts against the charge. For example, Braintree
@@ -420,16 +420,16 @@ public sealed class BraintreePaymentGateway : PaymentGatewayBase, IPaymentReturn
         // The sum passed here is the balance after this refund. Reaching exactly the charged
         // amount is allowed, but one unit over is refused.
         RequireRefundable(transaction, refundedAfter + amountMinor, charged);
-        var refund2 = await api.RefundAsync(transaction.Id, amountMinor, currency, refundId, ct);
+        var recorded = await api.RefundAsync(transaction.Id, amountMinor, currency, refundId, ct);
         // The refund id is sent as the refund's order id, and the answer has to carry it back.
         // That is also how the lookup above finds the refund on a retry.
-        if (string.IsNullOrEmpty(refund2.Id) || !string.Equals(refund2.OrderId, refundId, StringComparison.Ordinal))
+        if (string.IsNullOrEmpty(recorded.Id) || !string.Equals(recorded.OrderId, refundId, StringComparison.Ordinal))
         {
             // The call answered without naming the refund it was asked for, so it is not recorded as one.
             _logger.LogWarning("Braintree did not confirm the refund it was asked for");
             throw new BraintreeApiException(BraintreeOperation.RefundTransaction, BraintreeFailureKind.RefundNotAccepted);
         }
-        return refund2.Id;
+        return recorded.Id;
     }
 
     private static void RequireRefundable(BraintreeTransaction transaction, long refundedAfter, long charged)
