@@ -53,9 +53,7 @@ internal sealed class BraintreeCheckoutEndpoint
             return PluginReply.Problem(NotFoundStatus, OrderNotFoundCode);
         }
 
-        // Reached only after IsValid accepted the reference; the null-forgiving operator just
-        // silences the nullable warning.
-        var order = await _orders.FindAsync(reference!, ct);
+        var order = await _orders.FindAsync(reference, ct);
         if (order is null)
         {
             return PluginReply.Problem(NotFoundStatus, OrderNotFoundCode);

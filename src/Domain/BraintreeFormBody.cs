@@ -52,7 +52,7 @@ internal static class BraintreeFormBody
 	/// <summary>Whether a request's content type names the urlencoded form regardless of its parameters.</summary>
 	public static bool IsForm(string? contentType) =>
 		contentType is not null
-		&& string.Equals(((contentType.IndexOf(';') is var cut and >= 0 ? contentType[..cut] : contentType).Trim()), MediaType, StringComparison.OrdinalIgnoreCase);
+		&& string.Equals((contentType.IndexOf(';') is var cut and >= 0 ? contentType[..cut] : contentType).Trim(), MediaType, StringComparison.OrdinalIgnoreCase);
 
 	/// <summary>
 	/// '+' becomes a space before unescaping, so an escaped "%2B" still decodes to a literal plus.

@@ -1,3 +1,4 @@
+using Hostpanel.Sdk.Plugins.Payment;
 using Renrelia.Hostpanel.Plugins.Braintree.Domain;
 using Renrelia.Hostpanel.Plugins.Braintree.Infrastructure.Dtos;
 
@@ -14,7 +15,7 @@ internal static class BraintreeWireMapper
         // A missing refunds list maps to none, and OfType drops null entries the list may hold.
         IReadOnlyList<BraintreeRefund> refunds = (wire.Refunds ?? [])
             .OfType<BraintreeRefundWire>()
-            .Select(refund => ToDomain(refund))
+            .Select(ToDomain)
             .ToList();
 
         // The currency code is passed as sent even when unrecognised; in that case the amount
@@ -53,7 +54,7 @@ internal static class BraintreeWireMapper
         // fail the whole mapping.
         try
         {
-            long minor = global::Hostpanel.Sdk.Plugins.Payment.PluginMoney.ToMinorUnits(amount.Value, currency.Numeric);
+            long minor = PluginMoney.ToMinorUnits(amount.Value, currency.Numeric);
 
             // A negative amount is treated as unreadable.
             return minor < 0 ? null : minor;
