@@ -45,6 +45,6 @@ internal static class BraintreeCurrencies
     ];
 
     /// <summary>The supported currency for an alpha code, or <see langword="null"/>.</summary>
-    public static BraintreeCurrency? FromAlpha(string alpha) =>
+    public static BraintreeCurrency? FromAlpha(string? alpha) =>
         Supported.FirstOrDefault(c => string.Equals(c.Alpha, alpha, StringComparison.Ordinal));
 }

@@ -22,7 +22,7 @@ internal sealed record BraintreeTransaction(
     string Id,
     string OrderId,
     BraintreeTransactionStatus Status,
-    string CurrencyCode,
+    string? CurrencyCode,
     long? AmountMinor,
     IReadOnlyList<BraintreeRefund> Refunds)
 {

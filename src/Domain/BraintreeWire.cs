@@ -102,7 +102,7 @@ internal static class BraintreeWire
     public const string UnknownWord = "unknown";
 
     /// <summary>Reads an error class. A class the plugin does not name reads as <c>Unknown</c>.</summary>
-    public static BraintreeErrorClass ReadErrorClass(string raw) =>
+    public static BraintreeErrorClass ReadErrorClass(string? raw) =>
         raw switch
         {
             AuthenticationWord => BraintreeErrorClass.Authentication,

@@ -33,7 +33,7 @@ internal interface IBraintreeApi
     /// <param name="reference">The reference the plugin placed the charge with.</param>
     /// <param name="ct">The token that stops the work.</param>
     /// <returns>The transaction Braintree has on record for the reference.</returns>
-    Task<BraintreeTransaction> FindTransactionAsync(string reference, CancellationToken ct);
+    Task<BraintreeTransaction?> FindTransactionAsync(string reference, CancellationToken ct);
 
     /// <summary>
     /// Reads back the transaction under its own id, in full.
@@ -41,7 +41,7 @@ internal interface IBraintreeApi
     /// <param name="transactionId">The transaction the panel recorded for the order.</param>
     /// <param name="ct">The token that stops the work.</param>
     /// <returns>The transaction.</returns>
-    Task<BraintreeTransaction> GetTransactionAsync(string transactionId, CancellationToken ct);
+    Task<BraintreeTransaction?> GetTransactionAsync(string transactionId, CancellationToken ct);
 
     /// <summary>
     /// Refunds part, or the whole, of a transaction Braintree has settled.

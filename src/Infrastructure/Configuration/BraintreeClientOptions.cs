@@ -24,8 +24,8 @@ internal sealed class BraintreeClientOptions
         BraintreeMode mode,
         string publicKey,
         string privateKey,
-        string merchantAccountId,
-        string descriptorName = null)
+        string? merchantAccountId,
+        string? descriptorName = null)
     {
         // Both keys are checked before any property is set, so a refusal never leaves a partly
         // built options object behind.

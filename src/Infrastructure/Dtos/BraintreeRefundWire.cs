@@ -3,7 +3,7 @@ namespace Renrelia.Hostpanel.Plugins.Braintree.Infrastructure.Dtos;
 using System.Text.Json.Serialization;
 
 /// <summary>
-/// System.Text.Json in .NET 8 does not enforce non-nullable parameters, so a missing id or amount
+/// System.Text.Json does not enforce non-nullable parameters, so a missing id or amount
 /// arrives as null.
 /// </summary>
 internal sealed record BraintreeRefundWire(
